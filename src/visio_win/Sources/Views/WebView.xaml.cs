@@ -23,7 +23,6 @@ using Windows.Storage.Pickers;
 using Windows.UI.Input.Core;
 using Windows.UI.Notifications;
 using WinRT.Interop;
-using WinUIEx;
 
 namespace visio_win.Sources.Views;
 
