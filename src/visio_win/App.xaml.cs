@@ -1,12 +1,18 @@
+using Microsoft.Toolkit.Uwp.Notifications;
 using Microsoft.UI.Xaml;
+using Microsoft.Windows.AppLifecycle;
 using System;
+using visio_win.Sources.Datas;
 using visio_win.Sources.Logic;
 using WinRT.Interop;
+using IProtocolActivatedEventArgs = Windows.ApplicationModel.Activation.IProtocolActivatedEventArgs;
 
 namespace visio_win;
 
 public partial class App : Application
 {
+    private const string AppLinkScheme = "gardedex-visio";
+
     private MainWindow? _mainWindow;
 
     /// <summary>
@@ -23,15 +29,81 @@ public partial class App : Application
     }
 
     /// <summary>
-    /// Ouvre la fenêtre principale
+    /// Une seule instance : un second lancement passe son activation à la première et se ferme.
+    /// Sinon, enregistre le protocol app et les clicks sur les notifications, puis ouvre la fenêtre principale
     /// </summary>
     /// <param name="args">données du lancement</param>
-    protected override void OnLaunched(LaunchActivatedEventArgs args)
+    protected override async void OnLaunched(LaunchActivatedEventArgs args)
     {
         Logger.Instance.Debug(this, nameof(OnLaunched));
 
-        _mainWindow = new MainWindow();
-        MainWindowHandle = WindowNative.GetWindowHandle(_mainWindow);
-        _mainWindow.Activate();
+        try
+        {
+            var activatedEventArgs = AppInstance.GetCurrent().GetActivatedEventArgs();
+            var mainInstance = AppInstance.FindOrRegisterForKey("main");
+            if (!mainInstance.IsCurrent)
+            {
+                Logger.Instance.Debug(this, $"OnLaunched: redirecting {activatedEventArgs.Kind} to the running instance");
+
+                await mainInstance.RedirectActivationToAsync(activatedEventArgs);
+                Exit();
+                return;
+            }
+
+            mainInstance.Activated += MainInstance_Activated;
+            ActivationRegistrationManager.RegisterForProtocolActivation(AppLinkScheme, $"{Environment.ProcessPath},0", "Visio", string.Empty);
+            ToastNotificationManagerCompat.OnActivated += ToastNotificationManagerCompat_OnActivated;
+
+            var webViewParameter = new WebViewParameter()
+            {
+                _launchedUri = (activatedEventArgs.Data as IProtocolActivatedEventArgs)?.Uri,
+            };
+
+            _mainWindow = new MainWindow(webViewParameter);
+            MainWindowHandle = WindowNative.GetWindowHandle(_mainWindow);
+            _mainWindow.Activate();
+        }
+        catch (Exception exception)
+        {
+            Logger.Instance.Error(this, nameof(OnLaunched), exception);
+        }
+    }
+
+    /// <summary>
+    /// S'exécute quand un lancement par le protocol app est redirigé vers cette instance
+    /// </summary>
+    private void MainInstance_Activated(object? sender, AppActivationArguments args)
+    {
+        Logger.Instance.Debug(this, $"MainInstance_Activated: {args.Kind}");
+
+        if (args.Kind == ExtendedActivationKind.Protocol && args.Data is IProtocolActivatedEventArgs protocolArgs)
+        {
+            _mainWindow?.DispatcherQueue.TryEnqueue(() =>
+            {
+                _mainWindow.BringToFront();
+                _mainWindow.WebView?.ProtocolEvent(protocolArgs.Uri);
+            });
+        }
+    }
+
+    /// <summary>
+    /// S'exécute quand l'utilisateur clique sur une notification toast ou l'un de ses boutons
+    /// </summary>
+    private void ToastNotificationManagerCompat_OnActivated(ToastNotificationActivatedEventArgsCompat e)
+    {
+        Logger.Instance.Debug(this, $"ToastNotificationManagerCompat_OnActivated: {e.Argument}");
+
+        var toastArguments = ToastArguments.Parse(e.Argument);
+        var forceShowApp = toastArguments.Contains(nameof(MessageData.force_show_app)) && toastArguments.GetBool(nameof(MessageData.force_show_app));
+
+        _mainWindow?.DispatcherQueue.TryEnqueue(() =>
+        {
+            if (forceShowApp)
+            {
+                _mainWindow.BringToFront();
+            }
+
+            _mainWindow.WebView?.OnToastNotificationActivated(toastArguments);
+        });
     }
 }
