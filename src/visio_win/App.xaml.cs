@@ -2,8 +2,10 @@ using Microsoft.Toolkit.Uwp.Notifications;
 using Microsoft.UI.Xaml;
 using Microsoft.Windows.AppLifecycle;
 using System;
+using System.Threading.Tasks;
 using visio_win.Sources.Datas;
 using visio_win.Sources.Logic;
+using visio_win.Sources.Utils;
 using WinRT.Interop;
 using IProtocolActivatedEventArgs = Windows.ApplicationModel.Activation.IProtocolActivatedEventArgs;
 
@@ -30,7 +32,8 @@ public partial class App : Application
 
     /// <summary>
     /// Une seule instance : un second lancement passe son activation à la première et se ferme.
-    /// Sinon, enregistre le protocol app et les clicks sur les notifications, puis ouvre la fenêtre principale
+    /// Sinon, enregistre le protocol app et les clicks sur les notifications, lance la migration depuis l'ancienne app MSIX,
+    /// vérifie s'il existe une mise à jour, puis ouvre la fenêtre principale
     /// </summary>
     /// <param name="args">données du lancement</param>
     protected override async void OnLaunched(LaunchActivatedEventArgs args)
@@ -54,18 +57,57 @@ public partial class App : Application
             ActivationRegistrationManager.RegisterForProtocolActivation(AppLinkScheme, $"{Environment.ProcessPath},0", "Visio", string.Empty);
             ToastNotificationManagerCompat.OnActivated += ToastNotificationManagerCompat_OnActivated;
 
+            var msixOldPackageName = MyUtils.ReadSettingAsString(nameof(SettingsKeys.MsixOldPackageName));
+            if (!string.IsNullOrEmpty(msixOldPackageName))
+            {
+                // without holding the window back
+                _ = Task.Run(() => MigrateFromMsixAsync(msixOldPackageName));
+            }
+
+            var updateUrl = MyUtils.ReadSettingAsString(nameof(SettingsKeys.UpdateUrl));
+            var updateLink = string.IsNullOrEmpty(updateUrl) ? null : await UpdateUtils.CheckForUpdateAsync(updateUrl, MyUtils.GetAppVersion());
+
             var webViewParameter = new WebViewParameter()
             {
+                _updateAvailable = updateLink != null,
                 _launchedUri = (activatedEventArgs.Data as IProtocolActivatedEventArgs)?.Uri,
             };
 
-            _mainWindow = new MainWindow(webViewParameter);
+            _mainWindow = new MainWindow(webViewParameter, updateLink);
             MainWindowHandle = WindowNative.GetWindowHandle(_mainWindow);
             _mainWindow.Activate();
         }
         catch (Exception exception)
         {
             Logger.Instance.Error(this, nameof(OnLaunched), exception);
+        }
+    }
+
+    /// <summary>
+    /// Supprime l'ancienne app MSIX : arrête son processus, puis retire son package
+    /// </summary>
+    /// <param name="oldPackageName">nom du package de l'ancienne app</param>
+    private async Task MigrateFromMsixAsync(string oldPackageName)
+    {
+        Logger.Instance.Debug(this, $"{nameof(MigrateFromMsixAsync)}: {oldPackageName}");
+
+        try
+        {
+            MsixMigration.ListInstalledPackages();
+
+            var (ok, error) = await MsixMigration.TryKillAndUninstallAsync(oldPackageName, MyUtils.ReadSettingAsString(nameof(SettingsKeys.MsixOldProcessName)) ?? string.Empty);
+            if (ok)
+            {
+                Logger.Instance.Info(this, $"{nameof(MigrateFromMsixAsync)}: {oldPackageName} removed");
+            }
+            else
+            {
+                Logger.Instance.Error(this, $"{nameof(MigrateFromMsixAsync)}: {error}");
+            }
+        }
+        catch (Exception exception)
+        {
+            Logger.Instance.Error(this, nameof(MigrateFromMsixAsync), exception);
         }
     }
 

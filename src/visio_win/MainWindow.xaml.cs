@@ -13,6 +13,7 @@ namespace visio_win;
 
 public sealed partial class MainWindow : Window
 {
+    private readonly string? _updateLink;
     private bool _isForeground;
 
     /// <summary>
@@ -26,9 +27,12 @@ public sealed partial class MainWindow : Window
     /// Ouvre la WebView dans la fenêtre
     /// </summary>
     /// <param name="webViewParameter">paramètres de la WebView</param>
-    public MainWindow(WebViewParameter webViewParameter)
+    /// <param name="updateLink">lien de la mise à jour disponible, ou null</param>
+    public MainWindow(WebViewParameter webViewParameter, string? updateLink)
     {
         InitializeComponent();
+
+        _updateLink = updateLink;
 
         Logger.Instance.Debug(this, "MainWindow");
 
@@ -68,6 +72,24 @@ public sealed partial class MainWindow : Window
             WebView.GoFullScreen += (_, args) => AppWindow.SetPresenter(args.GoFullScreen ? AppWindowPresenterKind.FullScreen : AppWindowPresenterKind.Default);
             WebView.IsWindowVisible += (_, args) => args.WindowVisible = AppWindow.IsVisible && !IsMinimized;
             WebView.IsWindowForeground += (_, args) => args.WindowForeground = _isForeground;
+            WebView.ShowUpdate += WebView_ShowUpdate;
+        }
+    }
+
+    /// <summary>
+    /// Ouvre le lien de la mise à jour
+    /// </summary>
+    private async void WebView_ShowUpdate(object? sender, EventArgs e)
+    {
+        Logger.Instance.Debug(this, $"WebView_ShowUpdate: {_updateLink}");
+
+        try
+        {
+            await Launcher.LaunchUriAsync(new Uri(_updateLink!));
+        }
+        catch (Exception exception)
+        {
+            Logger.Instance.Error(this, nameof(WebView_ShowUpdate), exception);
         }
     }
 

@@ -6,5 +6,8 @@ namespace visio_win.Sources.Datas;
 public enum SettingsKeys
 {
     EnableDevTools,
-    VisioUrl
+    VisioUrl,
+    UpdateUrl,
+    MsixOldPackageName,
+    MsixOldProcessName
 }
