@@ -34,7 +34,7 @@ public class UpdateUtilsTests
 
     [Theory]
     [InlineData("""{"version":"1.2.0","url":"https://example.fr/setup.exe"}""", "1.1.9.0", "https://example.fr/setup.exe")]
-    [InlineData("""{"version":"1.2.0","url":"https://example.fr/setup.exe"}""", "1.2.0.0", null)]
+    [InlineData("""{"version":"1.2.0","url":"https://example.fr/setup.exe"}""", "1.2.0", null)]
     [InlineData("""{"version":"1.2.0",""", "1.0.0.0", null)]
     public async Task CheckForUpdate_GivesTheLinkOnlyForANewerVersion(string body, string currentVersion, string? expected)
     {
