@@ -26,10 +26,19 @@ public sealed class Logger
         _logFilePath = Path.Combine(logFolder, "visio_win.log");
     }
 
+    /// <summary>
+    /// Trace de débogage
+    /// </summary>
     public void Debug(object sender, string message) => Write("DEBUG", sender, message, null);
 
+    /// <summary>
+    /// Information
+    /// </summary>
     public void Info(object sender, string message) => Write("INFO", sender, message, null);
 
+    /// <summary>
+    /// Erreur, avec l'exception si elle existe
+    /// </summary>
     public void Error(object sender, string message, Exception? exception = null) => Write("ERROR", sender, message, exception);
 
     private void Write(string level, object sender, string message, Exception? exception)
