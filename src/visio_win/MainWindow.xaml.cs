@@ -139,8 +139,8 @@ public sealed partial class MainWindow : Window
                 case VirtualKey.Delete when WebView != null:
                     await WebView.ClearWebViewCacheAsync();
                     break;
-                case VirtualKey.R:
-                    WebView?.ClientOriginChangedAsync();
+                case VirtualKey.R when WebView != null:
+                    await WebView.ClientOriginChangedAsync();
                     break;
             }
         }

@@ -75,7 +75,7 @@ public static class MsixMigration
             psi.ArgumentList.Add("/IM");
             psi.ArgumentList.Add(exe);
             // The exit code is not read, so a process that wasn't running goes unnoticed.
-            Process.Start(psi);
+            Process.Start(psi)?.Dispose();
         }
         catch { /* ignore */ }
     }

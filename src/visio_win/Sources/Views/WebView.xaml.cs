@@ -527,7 +527,7 @@ public sealed partial class WebView : Page
                 .SetToastDuration(ToastDuration.Long)
                 .AddText(wsMessage.data.title)
                 .AddText(wsMessage.data.body)
-                .AddAppLogoOverride(string.IsNullOrEmpty(wsMessage.data.from_avatar) ? new Uri("ms-appx:///Images/visioconference.png") : new Uri(wsMessage.data.from_avatar));
+                .AddAppLogoOverride(Uri.TryCreate(wsMessage.data.from_avatar, UriKind.Absolute, out Uri? avatarUri) ? avatarUri : new Uri("ms-appx:///Images/visioconference.png"));
 
             if (!string.IsNullOrEmpty(wsMessage.data.url))
             {
@@ -564,7 +564,7 @@ public sealed partial class WebView : Page
     /// <summary>
     /// Quand l'origine du client change (mode dev <=> production)
     /// </summary>
-    public void ClientOriginChangedAsync()
+    public async Task ClientOriginChangedAsync()
     {
         Logger.Instance.Debug(this, nameof(ClientOriginChangedAsync));
 
@@ -572,7 +572,7 @@ public sealed partial class WebView : Page
 
         MyWebView.Source = new Uri(url);
 
-        SetPermissionAsync(url);
+        await SetPermissionAsync(url);
     }
 
     /// <summary>
@@ -903,8 +903,12 @@ public sealed partial class WebView : Page
             }
             else
             {
-                // the others domain urls, open in the external browser of the system (chrome, ff, edge etc)
-                Windows.System.Launcher.LaunchUriAsync(new System.Uri(args.Uri));
+                // the others domain urls, open in the external browser of the system (chrome, ff, edge etc): web addresses only
+                var uri = new System.Uri(args.Uri);
+                if (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)
+                {
+                    Windows.System.Launcher.LaunchUriAsync(uri);
+                }
             }
         }
         catch (Exception exception)
