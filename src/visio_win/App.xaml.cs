@@ -69,8 +69,8 @@ public partial class App : Application
 
             var webViewParameter = new WebViewParameter()
             {
-                _updateAvailable = updateLink != null,
-                _launchedUri = (activatedEventArgs.Data as IProtocolActivatedEventArgs)?.Uri,
+                UpdateAvailable = updateLink != null,
+                LaunchedUri = (activatedEventArgs.Data as IProtocolActivatedEventArgs)?.Uri,
             };
 
             _mainWindow = new MainWindow(webViewParameter, updateLink);

@@ -7,6 +7,6 @@ namespace visio_win.Sources.Datas;
 /// </summary>
 public class WebViewParameter
 {
-    public bool _updateAvailable;
-    public Uri? _launchedUri;
+    public bool UpdateAvailable;
+    public Uri? LaunchedUri;
 }

@@ -88,8 +88,8 @@ public sealed partial class WebView : Page
 
                 if (webViewParameter != null)
                 {
-                    _updateAvailable = webViewParameter._updateAvailable;
-                    _launchedUri = webViewParameter._launchedUri;
+                    _updateAvailable = webViewParameter.UpdateAvailable;
+                    _launchedUri = webViewParameter.LaunchedUri;
                 }
             }
         }
