@@ -143,10 +143,9 @@ public sealed partial class WebView : Page
           {
             if (App.MainWindowHandle != IntPtr.Zero)
             {
-              var initHwnd = App.MainWindowHandle;
               try
               {
-                InitializeWithWindow.Initialize(picker, initHwnd);
+                InitializeWithWindow.Initialize(picker, App.MainWindowHandle);
               }
               catch (Exception exception)
               {
@@ -800,7 +799,7 @@ public sealed partial class WebView : Page
         if (getVisioUrlResult != null && getVisioUrlResult.Urls != null && getVisioUrlResult.Urls.Count > 0)
         {
             // search in UrlEntries
-            foreach (var urlEntry in getVisioUrlResult.Urls!)
+            foreach (var urlEntry in getVisioUrlResult.Urls)
             {
                 if (urlEntry.Name == urlType.ToValue())
                 {
@@ -815,7 +814,7 @@ public sealed partial class WebView : Page
 
         Logger.Instance.Debug(this, $"GetUrl for key {urlType} is Empty or NULL using default: {url}");
 
-        return !string.IsNullOrEmpty(url) ? url! : "ms-appx:///Ressources/ErrorPage.html";
+        return !string.IsNullOrEmpty(url) ? url : "ms-appx:///Ressources/ErrorPage.html";
     }
 
     /// <summary>
