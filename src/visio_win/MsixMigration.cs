@@ -10,7 +10,7 @@ public static class MsixMigration
     /// Never throws: ok is true with a null error only when removal completed, otherwise false with
     /// a message.
     /// </summary>
-    public static async Task<(bool ok, string error)> TryKillAndUninstallAsync(string oldpackageName, string oldProcessName)
+    public static async Task<(bool ok, string error)> TryKillAndUninstallAsync(string oldPackageName, string oldProcessName)
     {
         // 1) Kill running old app (desktop MSI version is NOT a package so kill may still matter)
         if (!string.IsNullOrWhiteSpace(oldProcessName))
@@ -28,7 +28,7 @@ public static class MsixMigration
             // An empty user SID means the current user; names match case-insensitively and only
             // the first match is removed.
             var pkg = pm.FindPackagesForUser(string.Empty)
-                        .FirstOrDefault(p => string.Equals(p.Id.Name, oldpackageName, StringComparison.OrdinalIgnoreCase));
+                        .FirstOrDefault(p => string.Equals(p.Id.Name, oldPackageName, StringComparison.OrdinalIgnoreCase));
             if (pkg is null)
                 return (false, "Package not found (not installed for this user).");
 
