@@ -882,7 +882,7 @@ public sealed partial class WebView : Page
     }
 
     /// <summary>
-    /// S'exécute pour ouvrir les strings en lien
+    /// S'exécute pour ouvrir les liens dans une nouvelle fenêtre
     /// </summary>
     /// <param name="sender">webview</param>
     /// <param name="args">données</param>
